@@ -232,14 +232,29 @@ namespace KBpGamopBD.Tests
         {
             Ingresar("ana");
             ReiniciarHost();
-            g_Servidor.EjecutarSQL(new object[] { "select 1" }, out g_Datos, out g_TxtError);
-            Assert.Equal(new object[] { "ana", "select 1" }, g_Datos);
-
-            ReiniciarHost();
             int lRegistros;
             object lParams = "v";
             object lDatos = null;
             Assert.Equal("cmd {v}", g_Servidor.AS_GetRecords("Clientes", -1, out lRegistros, 0, "cmd", ref lParams, ref lDatos));
+        }
+
+        /// <summary>
+        /// Under Mono a dropped session first fails with TimeoutException. A change is not sent again,
+        /// since the server may already have applied it, but the session is renewed for the next call.
+        /// </summary>
+        [Fact]
+        public void Tras_un_tiempo_agotado_no_reenvia_cambios()
+        {
+            Ingresar("ana");
+            ReiniciarHost();
+            Assert.Contains(INACTIVIDAD, Assert.Throws<COMException>(() => g_Servidor.EjecutarSQL(new object[] { "insert" }, out g_Datos, out g_TxtError)).Message);
+            Assert.Equal(0, g_Servidor.EjecutarSQL(new object[] { "select 1" }, out g_Datos, out g_TxtError));
+
+            ReiniciarHost();
+            int lErrores;
+            object lDatos = null;
+            Assert.Contains(INACTIVIDAD, Assert.Throws<COMException>(() => g_Servidor.AS_ApplyUpdates("Clientes", "delta", 0, out lErrores, ref lDatos)).Message);
+            Assert.Equal(DBNull.Value, g_Servidor.AS_ApplyUpdates("Clientes", "delta", 0, out lErrores, ref lDatos));
         }
 
         /// <summary>

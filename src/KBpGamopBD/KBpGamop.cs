@@ -60,13 +60,17 @@ namespace KBpGamopBD
         }
 
         /// <summary>
-        /// Stores the two values for later reconnects and replaces the channel. The old channel is
-        /// not closed here, so calling this again leaves the previous one to the garbage collector.
+        /// Stores the two values for later reconnects and replaces the channel. The old channel,
+        /// possibly faulted, is aborted along with its session.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
             ServiceWrapper<IWcfBridgeService> lServiceWrapper = new ServiceWrapper<IWcfBridgeService>(valueA, valueB);
             com = lServiceWrapper.Channel;
@@ -86,8 +90,9 @@ namespace KBpGamopBD
         #region "Interface WCF_COM"
 
         /// <summary>
-        /// Retries once on both CommunicationException and TimeoutException. Exceptions thrown by
-        /// the retry are not caught, so they reach the COM caller unwrapped.
+        /// Retries once on CommunicationException. On TimeoutException it only reconnects, since the
+        /// server may already have applied the delta. Exceptions thrown by the reconnect or the retry
+        /// are not caught, so they reach the COM caller unwrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -126,15 +131,7 @@ namespace KBpGamopBD
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                temp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (temp == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return temp;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -318,9 +315,8 @@ namespace KBpGamopBD
         }
 
         /// <summary>
-        /// CommunicationException and TimeoutException return 0 with the error text instead of
-        /// throwing, so the InicializaServer check for 1 does not see a network failure during
-        /// re-login.
+        /// CommunicationException and TimeoutException return 1, a failed login, with the error text
+        /// instead of throwing, so InicializaServer raises a network failure during re-login.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -343,13 +339,13 @@ namespace KBpGamopBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception ex)
             {
@@ -518,8 +514,9 @@ namespace KBpGamopBD
         }
 
         /// <summary>
-        /// Retries once after a reconnect on both connection loss and timeout; a failure in the
-        /// retry is not wrapped.
+        /// Retries once after a reconnect on connection loss; on timeout it only reconnects, since the
+        /// server may already have run the statement. A failure in the reconnect or the retry is not
+        /// wrapped.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -550,12 +547,7 @@ namespace KBpGamopBD
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                object[] argpDataIN1 = (object[])pDataIN;
-                object[] pDataOUT1;
-                int ret1;
-                ret1 = com.EjecutarSQL(argpDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-                return ret1;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {
