@@ -10,7 +10,7 @@ namespace KBpGamopBD
         /// <summary>
         /// Must run before any other member, since it creates the channel that all calls use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pHost, string pPuerto);
         /// <summary>
         /// Returns 1 on a rejected login, with the reason in p_txtError.
         /// </summary>

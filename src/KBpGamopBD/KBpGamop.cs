@@ -34,8 +34,8 @@ namespace KBpGamopBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_Host = null;
+        private string g_Puerto = null;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KBpGamop()
@@ -50,7 +50,7 @@ namespace KBpGamopBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Host, g_Puerto);
             if (ProgramLogin(g_data_in,
                              out g_data_out,
                              out g_Txterror) == 1)
@@ -60,19 +60,19 @@ namespace KBpGamopBD
         }
 
         /// <summary>
-        /// Stores the two values for later reconnects and replaces the channel. The old channel,
+        /// Stores host and port for later reconnects and replaces the channel. The old channel,
         /// possibly faulted, is aborted along with its session.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pHost, string pPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Host = pHost;
+            g_Puerto = pPuerto;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
 
-            ServiceWrapper<IWcfBridgeService> lServiceWrapper = new ServiceWrapper<IWcfBridgeService>(valueA, valueB);
+            ServiceWrapper<IWcfBridgeService> lServiceWrapper = new ServiceWrapper<IWcfBridgeService>(pHost, pPuerto);
             com = lServiceWrapper.Channel;
         }
 
