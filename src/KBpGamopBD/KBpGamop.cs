@@ -148,13 +148,13 @@ namespace KBpGamopBD
             object lTemp;
             if (CommandText == null) { CommandText = ""; }
             if (Params is System.DBNull) { Params = ""; }
-            object[] laoCommandText = ((Params is object[]) && !(Params is System.DBNull)) ? (object[])Params : new object[] { Params };
+            object[] laoParams = ((Params is object[]) && !(Params is System.DBNull)) ? (object[])Params : new object[] { Params };
 
             try
             {
-                lTemp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref laoCommandText, ref OwnerData);
+                lTemp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref laoParams, ref OwnerData);
                 // Params returns to the caller as "" no matter what the service sent back in
-                // laoCommandText.
+                // laoParams.
                 Params = "";
                 return lTemp;
             }
@@ -165,14 +165,14 @@ namespace KBpGamopBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                lTemp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref laoCommandText, ref OwnerData);
+                lTemp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref laoParams, ref OwnerData);
                 Params = "";
                 return lTemp;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                lTemp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref laoCommandText, ref OwnerData);
+                lTemp = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref laoParams, ref OwnerData);
                 Params = "";
                 return lTemp;
             }
