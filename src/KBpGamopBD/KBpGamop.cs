@@ -36,7 +36,7 @@ namespace KBpGamopBD
         private string g_Txterror = null;
         private string g_Host = null;
         private string g_Puerto = null;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string g_MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KBpGamop()
         {
@@ -131,7 +131,7 @@ namespace KBpGamopBD
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -204,7 +204,7 @@ namespace KBpGamopBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -229,7 +229,7 @@ namespace KBpGamopBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -254,7 +254,7 @@ namespace KBpGamopBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -279,7 +279,7 @@ namespace KBpGamopBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -306,7 +306,7 @@ namespace KBpGamopBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -373,11 +373,11 @@ namespace KBpGamopBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -397,11 +397,11 @@ namespace KBpGamopBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -422,11 +422,11 @@ namespace KBpGamopBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -450,11 +450,11 @@ namespace KBpGamopBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -476,11 +476,11 @@ namespace KBpGamopBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -501,11 +501,11 @@ namespace KBpGamopBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -547,7 +547,7 @@ namespace KBpGamopBD
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + g_MensajeInactividad);
             }
             catch (System.Exception ex)
             {
