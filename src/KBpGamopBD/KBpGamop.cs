@@ -325,9 +325,8 @@ namespace KBpGamopBD
                 // Stored before the call, so even a failed login replaces the data used by later
                 // reconnects.
                 g_data_in = p_data_in;
-                object[] argpDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int ret = com.ProgramLogin(argpDataIN, out pDataOUT, out p_txtError);
+                int ret = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return ret;
             }
@@ -537,12 +536,9 @@ namespace KBpGamopBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object[] plDataIN2 = (object[])pDataIN;
-                object[] plDataOUT2;
-                int ret2;
-                ret2 = com.EjecutarSQL(plDataIN2, out plDataOUT2, out pStError);
-                pDataOUT = plDataOUT2;
-                return ret2;
+                ret = com.EjecutarSQL((object[])pDataIN, out plDataOUT, out pStError);
+                pDataOUT = plDataOUT;
+                return ret;
             }
             catch (System.TimeoutException ex)
             {
