@@ -148,7 +148,7 @@ namespace KBpGamopBD
             object lTemp;
             if (CommandText == null) { CommandText = ""; }
             if (Params is System.DBNull) { Params = ""; }
-            object[] laoParams = ((Params is object[]) && !(Params is System.DBNull)) ? (object[])Params : new object[] { Params };
+            object[] laoParams = (Params is object[]) ? (object[])Params : new object[] { Params };
 
             try
             {
